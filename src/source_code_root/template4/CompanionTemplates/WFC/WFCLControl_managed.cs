@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
 using Jigfdt.Fdt100;
-using Jigfdt.Fdt100.IControlSignature;
 using ISFDTTEMPLATE4Lib;
 using System.Reflection;
 using System.Globalization;
