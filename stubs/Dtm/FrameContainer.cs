@@ -24,9 +24,10 @@ namespace DtmStandIn
         public void SendCloseActiveX(string invokeId)
         {
             Control activeX;
-            if (ActiveXControls.TryGetValue(invokeId, out activeX) && (activeX.FindForm() != null))
+            Form form = ActiveXControls.TryGetValue(invokeId, out activeX) ? activeX.FindForm() : null;
+            if (form != null)
             {
-                activeX.FindForm().Close();
+                form.Close();
             }
         }
     }
