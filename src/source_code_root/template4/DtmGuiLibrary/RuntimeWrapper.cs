@@ -21,7 +21,7 @@ namespace ZallanexElectric.DtmGuiLibrary
     {
         #region - Private Fields -
         private readonly Dictionary<int, object> m_parameterValues = new Dictionary<int, object>();
-        private readonly List<MonitoringValue> m_monitoringValues = new List<MonitoringValue>();
+        private MonitoringValue[] m_monitoringValues = new MonitoringValue[0];
         #endregion
 
         #region - Properties -
@@ -35,7 +35,7 @@ namespace ZallanexElectric.DtmGuiLibrary
 
         public MonitoringValue[] MonitoringValues
         {
-            get { return m_monitoringValues.ToArray(); }
+            get { return m_monitoringValues; }
         }
         #endregion
 
@@ -70,15 +70,15 @@ namespace ZallanexElectric.DtmGuiLibrary
 
         public void AddMonitoring(int parameterHandle, TimeSpan refreshTime)
         {
-            MonitoringValue monitoringValue;
-            monitoringValue.parameterHandle = parameterHandle;
-            monitoringValue.refreshTime = refreshTime;
-            m_monitoringValues.Add(monitoringValue);
+            int index = m_monitoringValues.Length;
+            Array.Resize(ref m_monitoringValues, index + 1);
+            m_monitoringValues[index].parameterHandle = parameterHandle;
+            m_monitoringValues[index].refreshTime = refreshTime;
         }
 
         public void ClearMonitoring()
         {
-            m_monitoringValues.Clear();
+            m_monitoringValues = new MonitoringValue[0];
         }
         #endregion
     }
