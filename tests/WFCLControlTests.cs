@@ -270,9 +270,9 @@ public class WFCLControlTests
             editBoxes[1].Select();
             // MSG { hwnd, message, wParam, ... }
             IntPtr msg = Marshal.AllocHGlobal(8 * IntPtr.Size);
-            Marshal.WriteInt32(msg, IntPtr.Size, (int)Module1.WM_KEYUP);
-            Marshal.WriteIntPtr(msg, 2 * IntPtr.Size, (IntPtr)Module1.VK_TAB);
-            Module1.s_hookProc(0, IntPtr.Zero, msg);
+            Marshal.WriteInt32(msg, IntPtr.Size, (int)NativeMethods.WM_KEYUP);
+            Marshal.WriteIntPtr(msg, 2 * IntPtr.Size, (IntPtr)NativeMethods.VK_TAB);
+            NativeMethods.s_hookProc(0, IntPtr.Zero, msg);
             Marshal.FreeHGlobal(msg);
             Assert.True(editBoxes[2].Focused);
             m_control.ApplyTabKeyUp();

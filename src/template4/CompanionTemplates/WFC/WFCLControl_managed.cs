@@ -96,7 +96,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         IisCompanion companion = dtm as IisCompanion;
         if (companion != null)
         {
-            int DtmFormId = 0;
+            int dtmFormId = 0;
             int position = functionCall.IndexOf("functionId");
             if (position > 0)
             {
@@ -132,13 +132,13 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
 
                     if (pcheck > 0)
                     {
-                        DtmFormId = int.Parse(functionCall.Substring(pos, pcheck - pos));
+                        dtmFormId = int.Parse(functionCall.Substring(pos, pcheck - pos));
                     }
                 }
             }
 
 
-            companion.GetGuiDllPath(DtmFormId, out dtmFullPath, out dllName, out guiName);
+            companion.GetGuiDllPath(dtmFormId, out dtmFullPath, out dllName, out guiName);
             guiComponentName = dtmFullPath + "\\" + dllName;
 
         }
@@ -211,15 +211,15 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
 
         return retValue;
     }
-    private string AddInnerException(System.Exception ex, string message, int deepth)
+    private string AddInnerException(System.Exception ex, string message, int depth)
     {
-        int deep = deepth;
+        int deep = depth;
         message += "\r\n\r\nMessage" + deep.ToString() + ": " + ex.Message + ", Source: " + ex.Source;
         Exception innerExceptiom = ex.InnerException;
 
         if (ex.InnerException != null)
         {
-            message = AddInnerException(innerExceptiom, message, deepth + 1);
+            message = AddInnerException(innerExceptiom, message, depth + 1);
         }
         else
         {
@@ -811,10 +811,10 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     {
         System.Threading.Monitor.Enter(s_hHookLock);
 
-        if (s_ControlHandles.Count == 0 && Module1.g_hHook != null)
+        if (s_ControlHandles.Count == 0 && NativeMethods.g_hHook != null)
         {
-            Module1.UnhookWindowsHookEx(Module1.g_hHook);
-            Module1.g_hHook = IntPtr.Zero;
+            NativeMethods.UnhookWindowsHookEx(NativeMethods.g_hHook);
+            NativeMethods.g_hHook = IntPtr.Zero;
         }
         System.Threading.Monitor.Exit(s_hHookLock);
     }
@@ -1088,18 +1088,18 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     [return: MarshalAs(UnmanagedType.U1)]
     private bool SetNextFocus(Control current, Control topmost, [MarshalAs(UnmanagedType.U1)] bool deep)
     {
-      if ((__thsb == null) || (__tvsb == null))
+      if ((s_hScrollBarType == null) || (s_vScrollBarType == null))
       {
-        __thsb = (new HScrollBar()).GetType();
-        __tvsb = (new VScrollBar()).GetType();
+        s_hScrollBarType = (new HScrollBar()).GetType();
+        s_vScrollBarType = (new VScrollBar()).GetType();
       }
         
-      if (current.GetType().Equals(__thsb))
+      if (current.GetType().Equals(s_hScrollBarType))
       {
             return false;
       }
 
-      if (current.GetType().Equals(__tvsb))
+      if (current.GetType().Equals(s_vScrollBarType))
       {
             return false;
       }  
@@ -1256,6 +1256,6 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     #endregion
     // Private static variables
 
-    private static System.Type __thsb = null;
-    private static System.Type __tvsb = null;
+    private static System.Type s_hScrollBarType = null;
+    private static System.Type s_vScrollBarType = null;
 }

@@ -10,15 +10,15 @@ public partial class WFCLControl
     {
         System.Threading.Monitor.Enter(s_hHookLock);
 
-        if (Module1.g_hHook == IntPtr.Zero)
+        if (NativeMethods.g_hHook == IntPtr.Zero)
         {
-            Module1.g_hHook = Module1.SetWindowsHookEx(Module1.WH_GETMESSAGE, Module1.s_hookProc, IntPtr.Zero, AppDomain.GetCurrentThreadId());
+            NativeMethods.g_hHook = NativeMethods.SetWindowsHookEx(NativeMethods.WH_GETMESSAGE, NativeMethods.s_hookProc, IntPtr.Zero, AppDomain.GetCurrentThreadId());
         }
         System.Threading.Monitor.Exit(s_hHookLock);
     }
 }
 
-public static class Module1
+public static class NativeMethods
 {
     public const int WH_GETMESSAGE = 3;
     public const uint WM_KEYUP = 0x0101;
