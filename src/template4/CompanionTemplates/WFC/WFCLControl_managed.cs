@@ -108,7 +108,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                     while (pcheck == 0)
                     {
 
-                        if ((functionCall[checker] == 0x22) || (functionCall[checker] == 0x27))
+                        if ((functionCall[checker] == '"') || (functionCall[checker] == '\''))
                         {
                             if (pos == 0)
                             {
@@ -174,7 +174,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
 
                         retValue = (DtmFormControl)Activator.CreateInstance(
                             type, 
-                            (object[])runtime.GetRuntimeArgs()
+                            runtime.GetRuntimeArgs()
                             );
                         typeFound = true;
 
@@ -213,13 +213,11 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     }
     private string AddInnerException(System.Exception ex, string message, int depth)
     {
-        int deep = depth;
-        message += "\r\n\r\nMessage" + deep.ToString() + ": " + ex.Message + ", Source: " + ex.Source;
-        Exception innerExceptiom = ex.InnerException;
+        message += "\r\n\r\nMessage" + depth.ToString() + ": " + ex.Message + ", Source: " + ex.Source;
 
         if (ex.InnerException != null)
         {
-            message = AddInnerException(innerExceptiom, message, depth + 1);
+            message = AddInnerException(ex.InnerException, message, depth + 1);
         }
         else
         {
@@ -277,7 +275,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
             string guiComponentName;
             if ((guiComponentName = GetGuiComponentName(dtm, functionCall)) != null)
             {
-                string[] pathparts = dtmFullPath.Split('\x5c');    // '\\'
+                string[] pathparts = dtmFullPath.Split('\\');
                 string path = GUIRuntimeCase(pathparts, dllName);
 
                 if (!System.IO.File.Exists(path))
@@ -314,7 +312,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                                 this.m_systemTag = baseDTM.GetSystemTag();
                                 if (baseDTM.GetDTMState() == tagEnumDtmStates.elecOnline)
                                 {
-                                  ((IDtmFormControlEvents)m_embeddedCustomGUI).SetOnline(true);
+                                  m_embeddedCustomGUI.SetOnline(true);
                                 }
                             }
                             //initialize display panels
@@ -366,7 +364,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                 // Let the user GUI do there own tricks
                 if ((this.m_pUnkContainer != null) && ((this.m_embeddedCustomGUI) != null))
                 {
-                  ((IDtmFormControlEvents)this.m_embeddedCustomGUI).DtmInitBeforeReturn();
+                  this.m_embeddedCustomGUI.DtmInitBeforeReturn();
                 }
             }
             else
@@ -379,12 +377,11 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool PrepareToRelease()
     {
-        bool returnVal = true;
         bool success = true;
         if (m_embeddedCustomGUI != null)
         {
             success = m_embeddedCustomGUI.GlobalDispose(true);
-            if (success == returnVal)
+            if (success)
             {
               if (m_runtime != null)
               {
@@ -415,7 +412,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
             if (!handled)
             {
                 tagE_isFDTMessages message;
-                if (vMessage.GetType().Equals(3.GetType()))
+                if (vMessage.GetType().Equals(typeof(int)))
                 {
                     message = (tagE_isFDTMessages)vMessage;
                 }
@@ -429,7 +426,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                     case tagE_isFDTMessages.E_isFDTActiveXPropertyChangeLanguage:
                         {
                             int languageId = Convert.ToInt32(vData);
-                            ((IDtmFormControlEvents)m_embeddedCustomGUI).SetLanguage(languageId.ToString());
+                            m_embeddedCustomGUI.SetLanguage(languageId.ToString());
                             break;
                         }
                     case tagE_isFDTMessages.E_isFDTActiveXConvertedParameterRawValues:
@@ -447,7 +444,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                                     i++;
                                 } while (i < handles.Length);
                             }
-                            ErrorItem errorItem = ((IDtmFormControlEvents)m_embeddedCustomGUI).UpdateParameterRawValues(handles);
+                            ErrorItem errorItem = m_embeddedCustomGUI.UpdateParameterRawValues(handles);
                             if (errorItem)
                             {
                                 DisplayOutputString("ActiveXMessage: UpdateParameterRawValues failed: " + errorItem.Message);
@@ -491,7 +488,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                     case tagE_isFDTMessages.E_isFDTActiveXParameterDataSetLocked:
                         {
                             bool locked = Convert.ToBoolean(vData);
-                            ((IDtmFormControlEvents)m_embeddedCustomGUI).DataSetIsLocked(locked);
+                            m_embeddedCustomGUI.DataSetIsLocked(locked);
                             break;
                         }
                     case tagE_isFDTMessages.E_isFDTActiveXParameterRawValues:
@@ -540,15 +537,14 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                     case tagE_isFDTMessages.E_isFDTActiveXAllowPrivateDialogs:
                         {
                             bool allowed = Convert.ToBoolean(vData);
-                            ((IDtmFormControlEvents)m_embeddedCustomGUI).SetPrivateDialogsAllowed(allowed);
+                            m_embeddedCustomGUI.SetPrivateDialogsAllowed(allowed);
                             break;
                         }
                     case tagE_isFDTMessages.E_isFDTActiveXPropertyChangeDtmState:
                         {
                             bool online = false;
-                            int intValue = 0;
                             tagE_isFDTMessages state;
-                            if (vData.GetType().Equals(intValue.GetType()))
+                            if (vData.GetType().Equals(typeof(int)))
                             {
                                 state = (tagE_isFDTMessages)vData;
                             }
@@ -560,7 +556,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                             {
                               online = true;
                             }
-                            ((IDtmFormControlEvents)m_embeddedCustomGUI).SetOnline(online);
+                            m_embeddedCustomGUI.SetOnline(online);
                             break;
                         }
                     default:
@@ -605,7 +601,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         if (dtmFormControl != null)
       {
         int parameterHandle = Convert.ToInt32((uint)vParID);
-        ((IDtmFormControlEvents)dtmFormControl).ErrorDevParResponse(parameterHandle, bsErrorMsg, vErrorData);
+        dtmFormControl.ErrorDevParResponse(parameterHandle, bsErrorMsg, vErrorData);
       }
     }
 
@@ -657,7 +653,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
                     dtmState = DtmState.dtmState_Monitoring_Online;
                     break;
             }
-                ((IDtmFormControlEvents)dtmFormControl).SetDtmState(dtmState);
+            dtmFormControl.SetDtmState(dtmState);
         }
     }
 
@@ -691,7 +687,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
           break;
       case 16u:
       // E_isFDTActiveXInformationTypeConvertedParameterHandles
-        retVal = ((IDtmFormControlEvents)this.m_embeddedCustomGUI).GetGuiParameterHandles();
+        retVal = this.m_embeddedCustomGUI.GetGuiParameterHandles();
           break;
       case 32u:
       {
@@ -741,20 +737,20 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     public string GUIRuntimeCase(string[] pathparts, string dllName)
     {
         //Run-Time Case
-        string path = (string)pathparts.GetValue(0);
+        string path = pathparts[0];
         for (int i = 1; i < pathparts.Length - 1; i++)
         {
-            path += "\\" + (string)pathparts.GetValue(i);
+            path += "\\" + pathparts[i];
         }
         return path += "\\" + dllName;
     }
     public string GUIDevelopmentCase(string[] pathparts, string dllName)
     {
         //Development-Time Case
-        string path = (string)pathparts.GetValue(0);
+        string path = pathparts[0];
         for (int i = 1; i < pathparts.Length - 3; i++)
         {
-            path += "\\" + (string)pathparts.GetValue(i);
+            path += "\\" + pathparts[i];
         }
 
         int index = dllName.ToLower().IndexOf(".dll");
@@ -767,10 +763,10 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     public string GUIDevelopmentCaseRelease(string[] pathparts, string dllName)
     {
         //Development-Time Case
-        string path = (string)pathparts.GetValue(0);
+        string path = pathparts[0];
         for (int i = 1; i < pathparts.Length - 3; i++)
         {
-            path += "\\" + (string)pathparts.GetValue(i);
+            path += "\\" + pathparts[i];
         }
 
         int index = dllName.ToLower().IndexOf(".dll");
@@ -1090,8 +1086,8 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     {
       if ((s_hScrollBarType == null) || (s_vScrollBarType == null))
       {
-        s_hScrollBarType = (new HScrollBar()).GetType();
-        s_vScrollBarType = (new VScrollBar()).GetType();
+        s_hScrollBarType = typeof(HScrollBar);
+        s_vScrollBarType = typeof(VScrollBar);
       }
         
       if (current.GetType().Equals(s_hScrollBarType))
@@ -1133,10 +1129,9 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
             }
             if (parent == topmost)
             {
-              List<Control> sorted = new List<Control>(SortedTabs(parent));
               if (sortedTabs.Count > 0)
               {
-                success = SetForwardFocus(sorted[0], topmost);
+                success = SetForwardFocus(sortedTabs[0], topmost);
               }
             }
             else
@@ -1174,10 +1169,9 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
             }
             if (parent == topmost)
             {
-              List<Control> sorted = new List<Control>(SortedTabs(parent));
               if (sortedTabs.Count > 0)
               {
-                success = SetReverseFocus(sorted[sortedTabs.Count - 1], topmost, true);
+                success = SetReverseFocus(sortedTabs[sortedTabs.Count - 1], topmost, true);
               }
             }
             else
