@@ -226,7 +226,6 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
 
         return message;
     }
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool InternalInit(string invokeId, string functionCall, IDtm dtm)
     {
         bool retValue = true;
@@ -974,7 +973,6 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         return sorted;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool SetMyFocus(Control current)
     {
         int i;
@@ -994,7 +992,6 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         }
         return retValue;
     }
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool SetForwardFocus(Control current, Control topmost)
     {
         bool success = false;
@@ -1013,8 +1010,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         return success;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
-    private bool SetReverseFocus(Control current, Control topmost, [MarshalAs(UnmanagedType.U1)] bool deep)
+    private bool SetReverseFocus(Control current, Control topmost, bool deep)
     {
         bool success = false;
         if (current != null)
@@ -1043,7 +1039,6 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         return success;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool SetForwardChildFocus(Control current, Control topmost)
     {
         bool success = false;
@@ -1062,7 +1057,6 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         return success;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool SetReverseChildFocus(Control current, Control topmost)
     {
         bool success = false;
@@ -1081,8 +1075,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     }
 
     #region - Operation for Forward and Backward focus key's press -
-    [return: MarshalAs(UnmanagedType.U1)]
-    private bool SetNextFocus(Control current, Control topmost, [MarshalAs(UnmanagedType.U1)] bool deep)
+    private bool SetNextFocus(Control current, Control topmost, bool deep)
     {
       if ((s_hScrollBarType == null) || (s_vScrollBarType == null))
       {
@@ -1142,7 +1135,6 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
         return success;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     private bool SetPrevFocus(Control current, Control topmost)
     {
         bool success = false;
@@ -1229,7 +1221,7 @@ public partial class WFCLControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     #endregion
 
     #region ActiveXFunctions
-    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected override void Dispose(bool disposing)
     {
         if(disposing)
         {
